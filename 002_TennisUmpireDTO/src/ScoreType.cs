@@ -1,0 +1,12 @@
+namespace TennisUmpire.DTO
+{
+    /// <summary>
+    /// Values are implicit from 0, so reordering the members changes stored values.
+    /// </summary>
+    public enum ScoreType
+    {
+        Point,
+        Game,
+        Retire
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace TennisUmpire.Scoring
+{
+  public class ScoringEndedException : Exception
+  {
+    public ScoringEndedException(string message) : base(message)
+    {
+
+    }
+  }
+}

@@ -1,0 +1,17 @@
+using System;
+using TennisUmpireXamarin.Services;
+
+namespace TennisUmpireXamarin.Droid.Services
+{
+    /// <summary>
+    /// Points the database at the app's personal documents folder.
+    /// </summary>
+    public class AndroidFileHelper : IFileHelper
+    {
+        public string GetDbPath()
+        {
+            string path = Environment.GetFolderPath (Environment.SpecialFolder.MyDocuments);
+            return path;
+        }
+    }
+}
