@@ -22,6 +22,7 @@ namespace TennisUmpire.DTO
         Playing,
         Break,
         Completed,
+        ResultEntered,
     }
 
     public enum MatchSurface

@@ -133,14 +133,14 @@ namespace TennisUmpire.Scoring
     private void CalculateChangeover()
     {
       _isChangeover = false;
-      if (Winner == Winner.Undefined || _currentSet != null)
+      if (Winner == Winner.None || _currentSet != null)
       {
-        if (_currentSet.Winner != Winner.Undefined)
+        if (_currentSet.Winner != Winner.None)
         {
           // Ends change after odd games: a set finished 6-3 (nine games, odd) changes ends.
           _isChangeover = _currentSet.GamesCount % 2 == 1;
         }
-        else if (_currentSet.CurrentGame == null || _currentSet.CurrentGame.Winner != Winner.Undefined)
+        else if (_currentSet.CurrentGame == null || _currentSet.CurrentGame.Winner != Winner.None)
         {
           _isChangeover = _currentSet.GamesCount % 2 == 1;
         }
@@ -265,7 +265,7 @@ namespace TennisUmpire.Scoring
     public void PointWon(Player player)
     {
       // Scoring after a winner is declared throws instead of being ignored.
-      if (Winner != Winner.Undefined)
+      if (Winner != Winner.None)
       {
         throw new ScoringEndedException("Match ended");
       }
@@ -280,7 +280,7 @@ namespace TennisUmpire.Scoring
 
     public void GameWon(Player player)
     {
-      if (Winner != Winner.Undefined)
+      if (Winner != Winner.None)
       {
         throw new ScoringEndedException("Match ended");
       }
@@ -297,7 +297,7 @@ namespace TennisUmpire.Scoring
     /// </summary>
     public void SetWinner(Player player)
     {
-      if (Winner != Winner.Undefined)
+      if (Winner != Winner.None)
       {
         throw new ScoringEndedException("Match ended");
       }
@@ -376,7 +376,7 @@ namespace TennisUmpire.Scoring
       }
       if (setCompleted)
       {
-        if (Winner != Winner.Undefined)
+        if (Winner != Winner.None)
         {
           _currentSet = null;
         }

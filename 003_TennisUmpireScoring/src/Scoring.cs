@@ -50,7 +50,7 @@ namespace TennisUmpire.Scoring
 
     public void PointWon(Player player)
     {
-      if (Winner != Winner.Undefined)
+      if (Winner != Winner.None)
       {
         throw new ScoringEndedException("Game already ended");
       }
@@ -73,7 +73,7 @@ namespace TennisUmpire.Scoring
 
     public void SetWinner(Player player)
     {
-      if (Winner != Winner.Undefined)
+      if (Winner != Winner.None)
       {
         throw new ScoringEndedException("Game already ended");
       }
@@ -102,7 +102,7 @@ namespace TennisUmpire.Scoring
         {
           return Winner.Player2;
         }
-        return Winner.Undefined;
+        return Winner.None;
       }
     }
 

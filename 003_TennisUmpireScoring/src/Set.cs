@@ -25,7 +25,7 @@ namespace TennisUmpire.Scoring
         _currentGame = new Game(_setRules.HasAdvantagePoints);
         // Win-by-two on games applies only when some tie game exists and the tiebreaker does not
         // start a game early.
-        _gamesScoring = new Scoring(_setRules.TieGame != TieGame.NoTieGame && !_setRules.TiebreakerOneGameEarlier, _setRules.WinningScore);
+        _gamesScoring = new Scoring(_setRules.TieGame != TieGame.None && !_setRules.TiebreakerOneGameEarlier, _setRules.WinningScore);
       }
       else
       {
@@ -98,7 +98,7 @@ namespace TennisUmpire.Scoring
 
     public void GameWon(Player player)
     {
-      if (_winner != Winner.Undefined)
+      if (_winner != Winner.None)
       {
         throw new ScoringEndedException("Set already ended");
       }
@@ -137,7 +137,7 @@ namespace TennisUmpire.Scoring
       {
         _gamesScoring.PointWon(Player.Player2);
       }
-      if (_gamesScoring.Winner != Winner.Undefined)
+      if (_gamesScoring.Winner != Winner.None)
       {
         _winner = _gamesScoring.Winner;
       }
@@ -166,7 +166,7 @@ namespace TennisUmpire.Scoring
             return;
           }
         }
-        else if (_setRules.TieGame == TieGame.WinByTwoGames)
+        else if (_setRules.TieGame == TieGame.Game)
         {
           if (_gamesScoring.Player1Score == _setRules.WinningScore && _gamesScoring.Player2Score == _setRules.WinningScore)
           {
@@ -176,7 +176,7 @@ namespace TennisUmpire.Scoring
             return;
           }
         }
-        if (_setRules.TieGame != TieGame.SuddenDeath)
+        if (_setRules.TieGame != TieGame.GameByTwo)
         {
           // Passing the target, such as 7-5 with target 6, also wins the set, since the games
           // scorer only checks equality.
@@ -191,7 +191,7 @@ namespace TennisUmpire.Scoring
         }
       }
 
-      if (_winner != Winner.Undefined)
+      if (_winner != Winner.None)
       {
         _currentGame = null;
       }
@@ -204,18 +204,18 @@ namespace TennisUmpire.Scoring
 
     public void PointWon(Player player)
     {
-      if (_winner != Winner.Undefined)
+      if (_winner != Winner.None)
       {
         throw new ScoringEndedException("Set already ended");
       }
       _currentGame.PointWon(player);
-      if (_currentGame.Winner != Winner.Undefined && _setRules.SetType == SetType.Games)
+      if (_currentGame.Winner != Winner.None && _setRules.SetType == SetType.Games)
       {
         RecalculateGames();
       }
       else
       {
-        if (_currentGame.Winner != Winner.Undefined)
+        if (_currentGame.Winner != Winner.None)
         {
           _winner = _currentGame.Winner;
           // A whole-set tiebreaker keeps its final points as text, because the current game is
@@ -330,14 +330,14 @@ namespace TennisUmpire.Scoring
       {
         foreach (var game in _games)
         {
-          if (game is Tiebreaker && game.Winner == Winner.Undefined)
+          if (game is Tiebreaker && game.Winner == Winner.None)
           {
             if (_currentGame is Tiebreaker currentGame)
             {
               changed = changed ^ currentGame.GetDidServerChanged();
             }
           }
-          else if(game.Winner != Winner.Undefined)
+          else if(game.Winner != Winner.None)
           {
             changed = !changed;
           }

@@ -13,10 +13,10 @@ namespace TennisUmpire.Statistics
             SetStatistics currentSetStatistics = null;
             MatchStatistics statistics = new MatchStatistics();
 
-            // Only ScoreType.Points records feed the figures. OrderBy is stable, so points within
+            // Only ScoreType.Point records feed the figures. OrderBy is stable, so points within
             // a set keep their recorded order. Sorting by set lets a rising SetIndex start a new
             // SetStatistics.
-            foreach (MatchHistoryRecord point in points.OrderBy((p) => p.SetIndex).Where((p) => p.ScoreType == ScoreType.Points))
+            foreach (MatchHistoryRecord point in points.OrderBy((p) => p.SetIndex).Where((p) => p.ScoreType == ScoreType.Point))
             {
                 // A set with no Points records gets no entry, so Sets is dense and its position
                 // can differ from SetIndex; e.g. points in sets 0 and 2 give two entries.
@@ -42,7 +42,7 @@ namespace TennisUmpire.Statistics
 
         public static void AddPoint(MatchStatistics statistics, MatchHistoryRecord point)
         {
-            if (point.ScoreType != ScoreType.Points) return;
+            if (point.ScoreType != ScoreType.Point) return;
             if (point.SetIndex < 0) throw new ArgumentException("SetIndex cannot be negative");
 
             SetStatistics sets = null;
@@ -76,7 +76,7 @@ namespace TennisUmpire.Statistics
         /// </summary>
         private static void AddPointToSetStatistics(SetStatistics setStatistics, MatchHistoryRecord point)
         {
-            // Assumed true unless a DoubleFault or NetFault fact marks the first serve as missed.
+            // Assumed true unless a DoubleFault or FirstServeFail fact marks the first serve as missed.
             bool firstServeIn = true;
 
             PlayerStatistics serving, returning;
@@ -124,7 +124,7 @@ namespace TennisUmpire.Statistics
 
                 switch (pointStat.StatFact)
                 {
-                    case PointStatFact.Forced:
+                    case PointStatFact.ForcedError:
                         currentStats.ForcedErrors.AddShot(pointStat.Hand, pointStat.Stroke);
                         if (point.RallyLength != null)
                         {
@@ -142,7 +142,7 @@ namespace TennisUmpire.Statistics
                             }
                         }
                         break;
-                    case PointStatFact.Unforced:
+                    case PointStatFact.UnforcedError:
                         currentStats.UnforcedErrors.AddShot(pointStat.Hand, pointStat.Stroke);
                         if (pointStat.Miss != null)
                         {
@@ -215,14 +215,14 @@ namespace TennisUmpire.Statistics
                         currentStats.UnforcedErrors.AddShot(pointStat.Hand, StrokeType.Serve);
                         serveReturned = false;
                         break;
-                    case PointStatFact.Won:
+                    case PointStatFact.PointWon:
                         currentStats.PointsWon.AddShot(pointStat.Hand, pointStat.Stroke);
 
                         break;
-                    case PointStatFact.NetPoint:
+                    case PointStatFact.NetPlay:
                         currentStats.NetPointsWon.AddAttempt(pointStat.Player == point.Winner);
                         break;
-                    case PointStatFact.NetFault:
+                    case PointStatFact.FirstServeFail:
                         firstServeIn = false;
                         break;
                     default:

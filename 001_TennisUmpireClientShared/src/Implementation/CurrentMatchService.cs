@@ -120,12 +120,12 @@ namespace TennisUmpire.Client.Shared.Implementation
 
         int _historyIndexOffset;
         /// <summary>
-        /// The match start time is stamped once, on the first play from PreMatch, and saved
+        /// The match start time is stamped once, on the first play from NotStarted, and saved
         /// straight away. Later calls keep the running played timer and only reset the break timer.
         /// </summary>
         private async Task StartPlaying()
         {
-            if (_matchStatus == MatchStatus.PreMatch && !_matchStartTime.HasValue)
+            if (_matchStatus == MatchStatus.NotStarted && !_matchStartTime.HasValue)
             {
                 _matchStartTime = DateTimeOffset.Now;
                 await _lastMatchDataAccess.UpdateStartTimeAsync(_matchStartTime.Value);
@@ -147,13 +147,13 @@ namespace TennisUmpire.Client.Shared.Implementation
             switch (matchStatus)
             {
                 // On completion, break and game timers are reset and the played time is frozen.
-                case MatchStatus.MatchCompleted:
+                case MatchStatus.Completed:
                     ClearBreakTimer();
                     ClearGameTimer();
                     StopMatchTimer();
                     break;
-                case MatchStatus.PreMatch:
-                case MatchStatus.Start:
+                case MatchStatus.NotStarted:
+                case MatchStatus.Playing:
                     if (isTimerRunning)
                     {
                         await StartPlaying();
@@ -163,7 +163,7 @@ namespace TennisUmpire.Client.Shared.Implementation
                         StopAllTimers();
                     }
                     break;
-                case MatchStatus.BreakPeriod:
+                case MatchStatus.Break:
                     if (isTimerRunning)
                     {
                         // StartPlaying is skipped when the timer already runs, because it would
@@ -182,17 +182,17 @@ namespace TennisUmpire.Client.Shared.Implementation
                     // the break is a set break if the last set is won or has no games yet. It is a
                     // game break on a changeover after more than one game. In every other case it
                     // stays a coach break.
-                    _breakType = MatchBreakType.CoachBreak;
+                    _breakType = MatchBreakType.BreakBetweenPoints;
                     if (_currentScore.CurrentGameScore.Player1ScoreInt + _currentScore.CurrentGameScore.Player2ScoreInt == 0 && _currentScore.SetScores.Count > 0)
                     {
                         var lastSet = _currentScore.SetScores[_currentScore.SetScores.Count - 1];
                         if (lastSet.Winner != Winner.None || lastSet.Score.Player1ScoreInt + lastSet.Score.Player2ScoreInt == 0)
                         {
-                            _breakType = MatchBreakType.SetBreak;
+                            _breakType = MatchBreakType.BreakBetweenSets;
                         }
                         else if (_currentScore.IsChangeover && lastSet.Score.Player1ScoreInt + lastSet.Score.Player2ScoreInt > 1)
                         {
-                            _breakType = MatchBreakType.GameBreak;
+                            _breakType = MatchBreakType.BreakChangeover;
                         }
                     }
                     break;
@@ -231,7 +231,7 @@ namespace TennisUmpire.Client.Shared.Implementation
             int lastGameCount = _currentScore.SetScores[_currentScore.SetScores.Count-1].GamesCount;
 
             StateMatchHistoryRecord newHistoryRecord = new StateMatchHistoryRecord();
-            newHistoryRecord.ScoreType = ScoreType.PointEnd;
+            newHistoryRecord.ScoreType = ScoreType.Point;
             newHistoryRecord.ServingPlayer = _currentScore.ServingPlayer;
             newHistoryRecord.PlayerCouldWinGame = _currentScore.PlayerCanWinGame;
             // History indexes continue numbering after activity already known to the server. For
@@ -297,7 +297,7 @@ namespace TennisUmpire.Client.Shared.Implementation
 
             StateMatchHistoryRecord newHistoryRecord = new StateMatchHistoryRecord();
             newHistoryRecord.Index = _history.Count + _historyIndexOffset;
-            newHistoryRecord.ScoreType = ScoreType.GameEnd;
+            newHistoryRecord.ScoreType = ScoreType.Game;
             newHistoryRecord.ServingPlayer = _currentScore.ServingPlayer;
             newHistoryRecord.EndTime = DateTimeOffset.Now;
             newHistoryRecord.SetIndex = _currentScore.SetScores.Count - 1;
@@ -399,12 +399,12 @@ namespace TennisUmpire.Client.Shared.Implementation
             // A winner means completion. Anything else counts as the pause between points.
             if (_match.Winner == Winner.None)
             {
-                matchStatus = MatchStatus.BreakPeriod;
+                matchStatus = MatchStatus.Break;
                 timerStarted = true;
             }
             else
             {
-                matchStatus = MatchStatus.MatchCompleted;
+                matchStatus = MatchStatus.Completed;
                 timerStarted = false;
             }
 
@@ -499,7 +499,7 @@ namespace TennisUmpire.Client.Shared.Implementation
             _playedTime = TimeSpan.Zero;
 
             _isTimerRunning = false;
-            _matchStatus = MatchStatus.PreMatch;
+            _matchStatus = MatchStatus.NotStarted;
 
             _gameStartTimerUtc = null;
             _gameTime = TimeSpan.Zero;
@@ -616,14 +616,14 @@ namespace TennisUmpire.Client.Shared.Implementation
             // Status rule: a match with a winner is completed. A second set, or any game or point
             // in the first set, means play has started and the match is in a break. Otherwise it
             // is still pre-match.
-            _matchStatus = MatchStatus.PreMatch;
+            _matchStatus = MatchStatus.NotStarted;
             if (fullMatchState.Score.Winner != Winner.None)
             {
-                _matchStatus = MatchStatus.MatchCompleted;
+                _matchStatus = MatchStatus.Completed;
             }
             else if (fullMatchState.Score.SetScores.Count > 1)
             {
-                _matchStatus = MatchStatus.BreakPeriod;
+                _matchStatus = MatchStatus.Break;
             }
             else if (fullMatchState.Score.SetScores.Count > 0)
             {
@@ -634,7 +634,7 @@ namespace TennisUmpire.Client.Shared.Implementation
                     (firstSet.LastGame != null &&
                         (firstSet.LastGame.Player1ScoreInt > 0 || firstSet.LastGame.Player2ScoreInt > 0)))
                 {
-                    _matchStatus = MatchStatus.BreakPeriod;
+                    _matchStatus = MatchStatus.Break;
                 }
             }
 
@@ -807,11 +807,11 @@ namespace TennisUmpire.Client.Shared.Implementation
         /// </summary>
         public async Task StartOrResumePlayingAsync(bool pointStarted)
         {
-            if (_matchStatus != MatchStatus.MatchCompleted)
+            if (_matchStatus != MatchStatus.Completed)
             {
                 if (pointStarted)
                 {
-                    await SetStatusAndTimer(MatchStatus.Start, true);
+                    await SetStatusAndTimer(MatchStatus.Playing, true);
                 }
                 else
                 {
@@ -848,11 +848,11 @@ namespace TennisUmpire.Client.Shared.Implementation
             Match newMatch = new Match(rules);
             foreach(var record in _history)
             {
-                if (record.ScoreType == ScoreType.PointEnd)
+                if (record.ScoreType == ScoreType.Point)
                 {
                     newMatch.PointWon(record.Winner);
                 }
-                else if (record.ScoreType == ScoreType.GameEnd)
+                else if (record.ScoreType == ScoreType.Game)
                 {
                     newMatch.GameWon(record.Winner);
                 }

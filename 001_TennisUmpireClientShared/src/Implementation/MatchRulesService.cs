@@ -66,10 +66,10 @@ namespace TennisUmpire.Client.Shared.Implementation
                 WinningScore = 2,
                 SetRules =
                 {
-                    SetType = SetType.BestOf,
+                    SetType = SetType.Games,
                     WinningScore = 6,
                     HasAdvantagePoints = true,
-                    TieGame = TieGame.Seven, 
+                    TieGame = TieGame.Tiebreaker, 
                     Challenges = 3,
                     TiebreakerChallenges = 1,
                     LastGameTibreaker =
@@ -89,10 +89,10 @@ namespace TennisUmpire.Client.Shared.Implementation
                 WinningScore = 1,
                 SetRules =
                 {
-                    SetType = SetType.BestOf,
+                    SetType = SetType.Games,
                     WinningScore = 8,
                     HasAdvantagePoints = true,
-                    TieGame = TieGame.Seven,
+                    TieGame = TieGame.Tiebreaker,
                     LastGameTibreaker =
                     {
                         WinByTwo = true,
@@ -111,10 +111,10 @@ namespace TennisUmpire.Client.Shared.Implementation
                 WinningScore = 2,
                 SetRules =
                 {
-                    SetType = SetType.BestOf,
+                    SetType = SetType.Games,
                     WinningScore = 6,
                     HasAdvantagePoints = true,
-                    TieGame = TieGame.Seven,
+                    TieGame = TieGame.Tiebreaker,
                     LastGameTibreaker =
                     {
                         WinByTwo = true,
@@ -143,10 +143,10 @@ namespace TennisUmpire.Client.Shared.Implementation
                 WinningScore = 2,
                 SetRules =
                 {
-                    SetType = SetType.BestOf,
+                    SetType = SetType.Games,
                     WinningScore = 4,
                     HasAdvantagePoints = false,
-                    TieGame = TieGame.Seven,
+                    TieGame = TieGame.Tiebreaker,
                     TiebreakerOneGameEarlier = true,
                     LastGameTibreaker =
                     {
@@ -185,9 +185,7 @@ namespace TennisUmpire.Client.Shared.Implementation
             rulesData.Name = rules.Rules.Name;
             rulesData.Rules = rules.Rules;
 
-            await _matchRulesDataAccess.InsertMatchRulesAsync(rulesData);
-
-            return rulesData.Id;
+            return await _matchRulesDataAccess.InsertMatchRulesAsync(rulesData);
         }
 
         public async Task<MatchRulesModel> GetMatchRulesAsync(int ruleId)
