@@ -1599,10 +1599,11 @@ namespace TennisUmpire.Client.Shared.Implementation
 
         /// <summary>
         /// Every path is joined after a single slash, so paths passed in must not start with "/".
+        /// TENNIS_UMPIRE_API_URL, when set, points the client at another server.
         /// </summary>
         private string GetUrl(string path)
         {
-            return $"{_productionUrl}/{path}";
+            return $"{Environment.GetEnvironmentVariable("TENNIS_UMPIRE_API_URL") ?? _productionUrl}/{path}";
         }
     }
 }
