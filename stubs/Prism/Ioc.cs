@@ -16,6 +16,7 @@ namespace Prism.Ioc
     public interface IContainerProvider
     {
         T Resolve<T>();
+        object Resolve(Type type);
     }
 
     internal class ContainerExtension : IContainerRegistry, IContainerProvider
@@ -53,5 +54,7 @@ namespace Prism.Ioc
         }
 
         public T Resolve<T>() => _provider.GetRequiredService<T>();
+
+        public object Resolve(Type type) => _provider.GetRequiredService(type);
     }
 }

@@ -1,0 +1,8 @@
+using TennisUmpire.Client.Settings;
+
+namespace TennisUmpireXamarin.Models
+{
+    public class AppSettings : IAppSettings
+    {
+    }
+}

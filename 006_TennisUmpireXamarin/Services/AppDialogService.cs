@@ -1,0 +1,8 @@
+using TennisUmpire.Client.Dialogs;
+
+namespace TennisUmpireXamarin.Services
+{
+    public class AppDialogService : IAppDialogService
+    {
+    }
+}
