@@ -1,3 +1,4 @@
+using Billing;
 using Prism.Ioc;
 using TennisUmpire.Client.Shared.Services;
 using TennisUmpireXamarin.Droid.Services;
@@ -17,6 +18,7 @@ namespace TennisUmpireXamarin.Droid
             containerRegistry.Register<IContactsService, AndroidContactsService>();
             containerRegistry.RegisterSingleton<IPushNotificationService, AndroidPushNotificationService>();
             containerRegistry.RegisterSingleton<IHttpMessageHandlerFactory, AndroidHttpMessageHandlerFactory>();
+            containerRegistry.RegisterSingleton<IUpgradeService, UpgradeService>();
         }
     }
 }

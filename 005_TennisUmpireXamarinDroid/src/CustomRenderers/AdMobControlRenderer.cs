@@ -3,6 +3,8 @@ using Android.Gms.Ads;
 using TennisUmpireXamarin.Controls;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TennisUmpireXamarin.Controls.AdMobControl), typeof(TennisUmpireXamarin.Droid.CustomRenderers.AdMobControlRenderer))]
+
 namespace TennisUmpireXamarin.Droid.CustomRenderers
 {
     /// <summary>

@@ -7,6 +7,8 @@ using TennisUmpireXamarin.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TennisUmpireXamarin.Controls.AutoCompleteTextBox), typeof(TennisUmpireXamarin.Droid.CustomRenderers.AutoCompleteTextBoxRenderer))]
+
 namespace TennisUmpireXamarin.Droid.CustomRenderers
 {
     /// <summary>

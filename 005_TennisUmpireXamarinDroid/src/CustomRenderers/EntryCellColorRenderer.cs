@@ -7,6 +7,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AndroidColor = Android.Graphics.Color;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.EntryCell), typeof(TennisUmpireXamarin.Droid.CustomRenderers.EntryCellColorRenderer))]
+
 namespace TennisUmpireXamarin.Droid.CustomRenderers
 {
     /// <summary>

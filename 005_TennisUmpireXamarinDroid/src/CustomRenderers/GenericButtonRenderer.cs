@@ -5,6 +5,8 @@ using Xamarin.Forms.Platform.Android;
 using TennisUmpireXamarin.Controls;
 using Android.Graphics.Drawables;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Button), typeof(TennisUmpireXamarin.Droid.CustomRenderers.GenericButtonRenderer))]
+
 namespace TennisUmpireXamarin.Droid.CustomRenderers
 {
     /// <summary>

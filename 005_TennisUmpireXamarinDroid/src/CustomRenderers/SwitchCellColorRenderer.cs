@@ -6,6 +6,8 @@ using TennisUmpireXamarin.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.SwitchCell), typeof(TennisUmpireXamarin.Droid.CustomRenderers.SwitchCellColorRenderer))]
+
 namespace TennisUmpireXamarin.Droid.CustomRenderers
 {
     /// <summary>

@@ -58,7 +58,8 @@ namespace TennisUmpireXamarin.Droid.Services
         public override void OnMessageReceived(RemoteMessage message)
         {
             Log.Debug(_tag, "OnMessageReceived");
-            var data = new Dictionary<string, string>();
+            // The templates send MatchId, MessageType, Title and Body; readers look them up in any case.
+            var data = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             if (message.Data != null)
             {
                 foreach (var d in message.Data)
