@@ -35,6 +35,8 @@ namespace TennisUmpire.Tests
             activity.PerformResume();
             var app = (App)Prism.PrismApplicationBase.Current;
             await WaitUntilAsync(() => app.Container.Resolve<DataSchema>().Initialized);
+            // The rest of the start (push notifications, uploader) follows the database at once.
+            await Task.Delay(100);
             return app;
         }
 

@@ -1,6 +1,6 @@
 // Stands in for Xamarin.Forms' Android start-up (Xamarin.Forms.Forms): Init installs the platform
 // services Xamarin.Forms needs (Device.PlatformServices and an ISystemResourcesProvider), so that
-// `new Application()` works.
+// `new Application()` works, and registers the renderers the app exports.
 using System;
 using Android.Content;
 using Android.OS;
@@ -23,6 +23,7 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             Device.PlatformServices = new AndroidPlatformServices();
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new AndroidSystemResourcesProvider());
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
         }
     }
 }

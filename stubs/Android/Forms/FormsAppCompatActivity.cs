@@ -14,10 +14,14 @@ namespace Xamarin.Forms.Platform.Android
 
         public static int ToolbarResource { get; set; }
 
+        /// <summary>Host hook: raised when an activity loads its application, before it starts.</summary>
+        public static event Action<Application> ApplicationLoaded;
+
         protected void LoadApplication(Application application)
         {
             _application = application ?? throw new ArgumentNullException(nameof(application));
             Application.SetCurrentApplication(application);
+            ApplicationLoaded?.Invoke(application);
         }
 
         protected override void OnStart()
