@@ -18,14 +18,14 @@ namespace TennisUmpire.Tests
     static class AppHost
     {
         /// <summary>
-        /// The app keeps its database in the user's documents folder, which is HOME here.
+        /// The app keeps its database in the user's documents folder, HOME/Documents here.
         /// </summary>
         public static string NewDataFolder()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "tennis-umpire-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("HOME", folder);
-            return folder;
+            var home = Path.Combine(Path.GetTempPath(), "tennis-umpire-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
         }
 
         public static async Task<App> LaunchAsync(Intent intent = null)
