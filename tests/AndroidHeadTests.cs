@@ -191,10 +191,7 @@ namespace TennisUmpire.Tests
         {
             AppHost.NewDataFolder();
             var app = await AppHost.LaunchAsync();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = AppHost.FreePort();
 
             using var client = new HttpClient(app.Container.Resolve<IHttpMessageHandlerFactory>().CreateHttpMessageHandler());
             var error = await Assert.ThrowsAsync<NetworkConnectionException>(() => client.GetAsync($"http://127.0.0.1:{port}/"));

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Android.Content;
 using TennisUmpire.Client.Shared.DataAccess;
@@ -17,6 +20,28 @@ namespace TennisUmpire.Tests
     /// </summary>
     static class AppHost
     {
+        static App _current;
+
+        /// <summary>
+        /// No test reaches the API client's built-in address: unless a test points it at a server,
+        /// it is a closed port on this machine.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void PointApiAtThisMachine()
+        {
+            Environment.SetEnvironmentVariable("TENNIS_UMPIRE_API_URL", $"http://127.0.0.1:{FreePort()}");
+        }
+
+        /// <summary>A port nothing listens on right now.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         /// <summary>
         /// The app keeps its database in the user's documents folder, HOME/Documents here.
         /// </summary>
@@ -28,8 +53,12 @@ namespace TennisUmpire.Tests
             return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
         }
 
+        /// <summary>
+        /// The app launched before goes to sleep, as when its activity leaves the screen.
+        /// </summary>
         public static async Task<App> LaunchAsync(Intent intent = null)
         {
+            _current?.SendSleep();
             var activity = new MainActivity { Intent = intent ?? new Intent() };
             activity.PerformCreate(null);
             activity.PerformResume();
@@ -37,7 +66,7 @@ namespace TennisUmpire.Tests
             await WaitUntilAsync(() => app.Container.Resolve<DataSchema>().Initialized);
             // The rest of the start (push notifications, uploader) follows the database at once.
             await Task.Delay(100);
-            return app;
+            return _current = app;
         }
 
         public static async Task WaitUntilAsync(Func<bool> condition)

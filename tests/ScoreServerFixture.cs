@@ -28,7 +28,7 @@ namespace TennisUmpire.Tests
                 .Single(a => a.Key == "ScoreServerDll").Value;
             if (!File.Exists(dll))
                 throw new FileNotFoundException("The score server stand-in is not built", dll);
-            Url = $"http://127.0.0.1:{FreePort()}";
+            Url = $"http://127.0.0.1:{AppHost.FreePort()}";
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
                 ArgumentList = { dll, "--urls", Url },
@@ -59,16 +59,6 @@ namespace TennisUmpire.Tests
             }
             Dispose();
             throw new InvalidOperationException("The score server stand-in did not answer at " + Url);
-        }
-
-        /// <summary>A port nothing listens on right now.</summary>
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         public void Dispose()

@@ -107,8 +107,8 @@ namespace TennisUmpire.Client.Shared.DataAccess
         }
 
         /// <summary>
-        /// SQLite-net GetAsync throws when the key is missing; that failure is turned into
-        /// NotFoundException so callers do not depend on SQLite types.
+        /// SQLite-net GetAsync throws InvalidOperationException when the key is missing; that failure
+        /// is turned into NotFoundException so callers do not depend on SQLite types.
         /// </summary>
         public async Task<MatchRulesData> ReadAsync(int ruleId)
         {
@@ -123,6 +123,10 @@ namespace TennisUmpire.Client.Shared.DataAccess
                     data.Rules = JsonConvert.DeserializeObject<MatchRules>(entity.Rules);
                 }
                 return data;
+            }
+            catch (InvalidOperationException)
+            {
+                throw new NotFoundException("Match Rules not found");
             }
             catch (SQLiteException e)
             {
