@@ -39,9 +39,8 @@ namespace TennisUmpire.Tests
         /// </summary>
         static async Task<(App App, List<T> Received)> LaunchListeningAsync<TEvent, T>(Intent intent) where TEvent : PubSubEvent<T>, new()
         {
-            var received = new List<T>();
-            void Subscribe(Xamarin.Forms.Application app) =>
-                ((App)app).Container.Resolve<IEventAggregator>().GetEvent<TEvent>().Subscribe(received.Add);
+            List<T> received = null;
+            void Subscribe(Xamarin.Forms.Application app) => received = AppHost.Listen<TEvent, T>((App)app);
             FormsAppCompatActivity.ApplicationLoaded += Subscribe;
             try
             {
@@ -51,13 +50,6 @@ namespace TennisUmpire.Tests
             {
                 FormsAppCompatActivity.ApplicationLoaded -= Subscribe;
             }
-        }
-
-        static List<T> Listen<TEvent, T>(App app) where TEvent : PubSubEvent<T>, new()
-        {
-            var received = new List<T>();
-            app.Container.Resolve<IEventAggregator>().GetEvent<TEvent>().Subscribe(received.Add);
-            return received;
         }
 
         [Fact]
@@ -98,7 +90,7 @@ namespace TennisUmpire.Tests
         {
             AppHost.NewDataFolder();
             var app = await AppHost.LaunchAsync();
-            var shown = Listen<NavigateToUrlEvent, Uri>(app);
+            var shown = AppHost.Listen<NavigateToUrlEvent, Uri>(app);
             Context.StartedActivities.Clear();
 
             var link = "https://www.scorekeeper-app.example/match/live/m3";
@@ -149,7 +141,7 @@ namespace TennisUmpire.Tests
         {
             AppHost.NewDataFolder();
             var app = await AppHost.LaunchAsync();
-            var updated = Listen<LiveMatchUpdatedEvent, LiveMatchUpdatedData>(app);
+            var updated = AppHost.Listen<LiveMatchUpdatedEvent, LiveMatchUpdatedData>(app);
 
             new FirebaseNotificationService().OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["MatchId"] = "m4" }));
             Assert.Equal("m4", Assert.Single(updated).MatchId);

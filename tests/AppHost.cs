@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Android.Content;
+using Prism.Events;
 using TennisUmpire.Client.Shared.DataAccess;
 using TennisUmpireXamarin;
 using TennisUmpireXamarin.Droid;
@@ -67,6 +69,16 @@ namespace TennisUmpire.Tests
             // The rest of the start (push notifications, uploader) follows the database at once.
             await Task.Delay(100);
             return _current = app;
+        }
+
+        /// <summary>
+        /// Collects what the app publishes on the event from now on.
+        /// </summary>
+        public static List<T> Listen<TEvent, T>(App app) where TEvent : PubSubEvent<T>, new()
+        {
+            var received = new List<T>();
+            app.Container.Resolve<IEventAggregator>().GetEvent<TEvent>().Subscribe(received.Add);
+            return received;
         }
 
         public static async Task WaitUntilAsync(Func<bool> condition)

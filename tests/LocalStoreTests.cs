@@ -50,13 +50,6 @@ namespace TennisUmpire.Tests
 
         static string Sets(MatchScore score) => string.Join(" ", score.SetScores.Select(s => $"{s.Score.Player1Score}-{s.Score.Player2Score}"));
 
-        static List<T> Listen<TEvent, T>(App app) where TEvent : PubSubEvent<T>, new()
-        {
-            var received = new List<T>();
-            app.Container.Resolve<IEventAggregator>().GetEvent<TEvent>().Subscribe(received.Add);
-            return received;
-        }
-
         static Func<int> Count<TEvent>(App app) where TEvent : PubSubEvent, new()
         {
             var count = 0;
@@ -71,8 +64,8 @@ namespace TennisUmpire.Tests
         {
             var app = await NewAppAsync();
             var match = app.Container.Resolve<ICurrentMatchService>();
-            var scores = Listen<ScoreChangedEvent, ScoreChangedEventData>(app);
-            var timers = Listen<TimerStateChangedEvent, TimerStateChangedEventData>(app);
+            var scores = AppHost.Listen<ScoreChangedEvent, ScoreChangedEventData>(app);
+            var timers = AppHost.Listen<TimerStateChangedEvent, TimerStateChangedEventData>(app);
             var started = Count<MatchStartedEvent>(app);
             var completed = Count<MatchCompletedEvent>(app);
             (MatchStatus, bool) Timer() => (timers.Last().TimerData.MatchStatus, timers.Last().TimerData.IsTimerRunning);
