@@ -115,6 +115,11 @@ namespace TennisUmpire.Tests
             Assert.Equal(Winner.None, match.Winner);
             Points(match, Player.Player1, 1);
             Assert.Equal(Winner.Player1, match.Winner);
+            // the won tiebreak keeps its final points, also after a restore
+            var restored = new Match(rules);
+            restored.RestoreFromState(JsonConvert.DeserializeObject<MatchState>(JsonConvert.SerializeObject(match.GetCurrentState())));
+            foreach (var score in new[] { match.CurrentScore.SetScores.Last().Score, restored.CurrentScore.SetScores.Last().Score })
+                Assert.Equal((11, 9), (score.Player1ScoreInt, score.Player2ScoreInt));
         }
 
         [Fact]

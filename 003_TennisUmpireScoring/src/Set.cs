@@ -94,6 +94,8 @@ namespace TennisUmpire.Scoring
       _winner = state.Winner;
       _savedPlayer1DisplayScore = state.SavedPlayer1DisplayScore;
       _savedPlayer2DisplayScore = state.SavedPlayer2DisplayScore;
+      int.TryParse(_savedPlayer1DisplayScore, out _savedPlayer1IntScore);
+      int.TryParse(_savedPlayer2DisplayScore, out _savedPlayer2IntScore);
     }
 
     public void GameWon(Player player)
@@ -218,10 +220,11 @@ namespace TennisUmpire.Scoring
         if (_currentGame.Winner != Winner.None)
         {
           _winner = _currentGame.Winner;
-          // A whole-set tiebreaker keeps its final points as text, because the current game is
-          // cleared.
+          // A whole-set tiebreaker keeps its final points, because the current game is cleared.
           _savedPlayer1DisplayScore = _currentGame.Player1Score.ToString();
           _savedPlayer2DisplayScore = _currentGame.Player2Score.ToString();
+          _savedPlayer1IntScore = _currentGame.Player1Score;
+          _savedPlayer2IntScore = _currentGame.Player2Score;
           _currentGame = null;
         }
       }
