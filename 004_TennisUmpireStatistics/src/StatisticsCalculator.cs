@@ -193,7 +193,7 @@ namespace TennisUmpire.Statistics
                         {
                             if (point.RallyLength == 2 || point.RallyLength == 1)
                             {
-                                if (point.Winner == pointStat.Player)
+                                if (point.Winner == pointStat.Player && pointStat.Player != point.ServingPlayer)
                                 {
                                     currentStats.ReturnWinners.AddPoint(pointStat.Hand);
                                 }
