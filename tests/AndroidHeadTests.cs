@@ -211,6 +211,9 @@ namespace TennisUmpire.Tests
             items.Add("Dan");
             var adapter = (ArrayAdapter<string>)autoComplete.Control.Adapter;
             Assert.Equal(new[] { "Ann", "Dan" }, Enumerable.Range(0, adapter.Count).Select(adapter.GetItem));
+            autoComplete.SetElement(null);
+            items.Add("Eve");
+            Assert.Equal(2, adapter.Count);
 
             var ad = new AdMobControl { AdUnitId = "unit-1" };
             var adRenderer = Renderer<ViewRenderer<AdMobControl, AdView>>(typeof(AdMobControl));
@@ -218,6 +221,7 @@ namespace TennisUmpire.Tests
             Assert.Equal("unit-1", adRenderer.Control.AdUnitId);
             ad.AdUnitId = "unit-2";
             Assert.Equal("unit-2", adRenderer.Control.AdUnitId);
+            adRenderer.SetElement(null);
 
             var button = Renderer<ViewRenderer<Xamarin.Forms.Button, Android.Widget.Button>>(typeof(Xamarin.Forms.Button));
             button.SetElement(new Xamarin.Forms.Button());

@@ -62,8 +62,8 @@ namespace TennisUmpireXamarin.Droid
             base.OnCreate(bundle);
 
             var domain = AppDomain.CurrentDomain;
-            // The handlers below only write exceptions to the console; FirstChanceException logs
-            // every thrown exception, including ones caught later.
+            // The handlers below only write exceptions to the console, until OnDestroy removes them;
+            // FirstChanceException logs every thrown exception, including ones caught later.
             domain.UnhandledException += Domain_UnhandledException;
             domain.FirstChanceException += Domain_FirstChanceException;
 
@@ -176,6 +176,15 @@ namespace TennisUmpireXamarin.Droid
         {
             base.OnResume();
             Xamarin.Essentials.Platform.OnResume();
+        }
+
+        protected override void OnDestroy()
+        {
+            AppDomain.CurrentDomain.UnhandledException -= Domain_UnhandledException;
+            AppDomain.CurrentDomain.FirstChanceException -= Domain_FirstChanceException;
+            System.Threading.Tasks.TaskScheduler.UnobservedTaskException -= TaskScheduler_UnobservedTaskException;
+            Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser -= AndroidEnvironment_UnhandledExceptionRaiser;
+            base.OnDestroy();
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)

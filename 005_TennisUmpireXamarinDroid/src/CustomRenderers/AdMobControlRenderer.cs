@@ -19,13 +19,15 @@ namespace TennisUmpireXamarin.Droid.CustomRenderers
 
         /// <summary>
         /// Builds a new AdView for each element change and disposes the old one only after the new
-        /// one is in place. A null NewElement on teardown would throw here.
+        /// one is in place. A null NewElement on teardown builds nothing.
         /// </summary>
         protected override void OnElementChanged(ElementChangedEventArgs<AdMobControl> e)
         {
             base.OnElementChanged(e);
 
             var formControl = e.NewElement;
+            if (formControl == null)
+                return;
             var oldnativeControl = Control;
             var nativeControl = new AdView(Context);
 
@@ -39,14 +41,19 @@ namespace TennisUmpireXamarin.Droid.CustomRenderers
         }
 
         /// <summary>
-        /// Copies later AdUnitId changes to the view; an ad already loaded is not reloaded.
+        /// An AdView takes its AdUnitId only once, so a later AdUnitId change gets a new view in
+        /// place of the old one.
         /// </summary>
         protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
             if (e.PropertyName == nameof(AdMobControl.AdUnitId))
             {
-                Control.AdUnitId = Element.AdUnitId;
+                var oldnativeControl = Control;
+                var nativeControl = new AdView(Context) { AdSize = AdSize.Banner, AdUnitId = Element.AdUnitId };
+                nativeControl.LoadAd(new AdRequest.Builder().Build());
+                SetNativeControl(nativeControl);
+                oldnativeControl?.Dispose();
             }
         }
     }

@@ -28,8 +28,8 @@ namespace TennisUmpireXamarin.Droid.CustomRenderers
         }
 
         /// <summary>
-        /// Swaps in a new native view and adapter. It subscribes to the new element and then
-        /// unsubscribes from the old one, so events never reach a detached element.
+        /// Swaps in a new native view and adapter. It unsubscribes from the old element first, so
+        /// events never reach a detached element, and on teardown (no new element) stops there.
         /// </summary>
         protected override void OnElementChanged(ElementChangedEventArgs<AutoCompleteTextBox> e)
         {
@@ -39,6 +39,11 @@ namespace TennisUmpireXamarin.Droid.CustomRenderers
             var previousFormControl = e.OldElement;
 
             var oldnativeControl = Control;
+
+            if (previousFormControl != null)
+                previousFormControl.ItemSourceCollectionChanged -= Element_ItemSourceCollectionChanged;
+            if (formControl == null)
+                return;
 
             var nativeControl = new AutoCompleteTextView(Context);
             nativeControl.SetSingleLine();
@@ -58,8 +63,6 @@ namespace TennisUmpireXamarin.Droid.CustomRenderers
             formControl.ItemSourceCollectionChanged += Element_ItemSourceCollectionChanged;
 
             oldnativeControl?.Dispose();
-            if (previousFormControl != null)
-                previousFormControl.ItemSourceCollectionChanged -= Element_ItemSourceCollectionChanged;
 
         }
 

@@ -123,6 +123,7 @@ namespace TennisUmpireXamarin.Droid.Services
                     result.Add(name);
                 } while (cursor.MoveToNext());
             }
+            cursor.Close();
         }
     }
 }

@@ -71,7 +71,7 @@ namespace TennisUmpireXamarin.Droid.Services
             OnPushNotificationReceived(data);
         }
         // Always uses notification id 0, so each new notification replaces the one before. Errors
-        // are swallowed.
+        // are logged.
         public void SendNotification(string title, string messageBody, string messageType, string matchId)
         {
             try
@@ -103,9 +103,9 @@ namespace TennisUmpireXamarin.Droid.Services
 
                 notificationManager.Notify(0, notificationBuilder.Build());
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Log.Debug(_tag, ex.ToString());
             }
 
         }

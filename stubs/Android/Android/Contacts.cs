@@ -33,5 +33,6 @@ namespace Android.Database
         bool MoveToNext();
         int GetColumnIndex(string columnName);
         string GetString(int columnIndex);
+        void Close();
     }
 }

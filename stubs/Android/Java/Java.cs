@@ -20,6 +20,13 @@ namespace Java.Lang
         {
         }
     }
+
+    public class IllegalStateException : Exception
+    {
+        public IllegalStateException(string message) : base(message)
+        {
+        }
+    }
 }
 
 namespace Java.IO

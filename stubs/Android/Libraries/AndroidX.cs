@@ -176,6 +176,10 @@ namespace AndroidX.Loader.Content
 
             public string GetString(int columnIndex) =>
                 _columns[columnIndex] == ContactsContract.Contacts.InterfaceConsts.DisplayName ? _names[_position] : null;
+
+            public void Close()
+            {
+            }
         }
     }
 }

@@ -37,7 +37,14 @@ namespace Android.Gms.Ads
 
         public AdSize AdSize { get; set; }
 
-        public string AdUnitId { get; set; }
+        private string _adUnitId;
+
+        /// <summary>As on a device, the ad unit id can be set only once.</summary>
+        public string AdUnitId
+        {
+            get => _adUnitId;
+            set => _adUnitId = _adUnitId == null ? value : throw new Java.Lang.IllegalStateException("The ad unit ID can only be set once on AdView.");
+        }
 
         /// <summary>No ad network here: nothing is loaded.</summary>
         public void LoadAd(AdRequest request)
