@@ -105,7 +105,7 @@ namespace TennisUmpire.Tests
             Assert.False(await match.ChangeChallenges(-3, Player.Player1));
             Assert.Equal((2, 3), (match.GetCurrentScore().Player1Challenges, match.GetCurrentScore().Player2Challenges));
             var saved = await SavedAsync(app);
-            Assert.Equal((2, 12), (saved.Score.Player1Challenges, saved.LastActivityIndex));
+            Assert.Equal((2, 12, "id1", "id2"), (saved.Score.Player1Challenges, saved.LastActivityIndex, saved.Player1Id, saved.Player2Id));
 
             // pause and resume the timer; a second pause does nothing
             await match.PausePlayingAsync();
@@ -178,11 +178,13 @@ namespace TennisUmpire.Tests
             Assert.True(match.ChangeRules(await PresetAsync(app, -2)));
             var score = match.GetCurrentScore();
             Assert.Equal(("Pro set", "1-0", "0:15", Player.Player1), (match.GetRules().Name, Sets(score), score.CurrentGameScore.ToString(), score.ServingPlayer));
-            // eight games win a pro set, and with it the match
-            await GamesAsync(match, Player.Player1, 6);
-            Assert.Equal(Winner.None, match.GetCurrentScore().Winner);
-            await match.GameWon(Player.Player1);
-            Assert.Equal(("8-0", Winner.Player1), (Sets(match.GetCurrentScore()), match.GetCurrentScore().Winner));
+            // a reload keeps the new rules: eight games win a pro set, and with it the match
+            var reloaded = (await AppHost.LaunchAsync()).Container.Resolve<ICurrentMatchService>();
+            Assert.True(await reloaded.LoadLastMatchAsync());
+            await GamesAsync(reloaded, Player.Player1, 6);
+            Assert.Equal(("Pro set", Winner.None), (reloaded.GetRules().Name, reloaded.GetCurrentScore().Winner));
+            await reloaded.GameWon(Player.Player1);
+            Assert.Equal(("8-0", Winner.Player1), (Sets(reloaded.GetCurrentScore()), reloaded.GetCurrentScore().Winner));
 
             // four games already won would have ended a Fast 4 set: refused, rules kept
             await StartAsync(match, await PresetAsync(app, -1));
@@ -280,6 +282,23 @@ namespace TennisUmpire.Tests
             Assert.All(updates, u => Assert.Equal(match.MatchId, u.MatchId));
             Assert.Equal(new[] { (0, Player.Player1, (int?)7, "15:0"), (1, Player.Player2, null, "15:15") },
                 updates.Select(u => (u.Activity.Index, u.Activity.Winner, u.Activity.RallyLength, u.Score.CurrentGameScore.ToString())));
+        }
+
+        [Fact]
+        public async Task UploaderSuspendedAgainAfterAQuickRestartStops()
+        {
+            var app = await NewAppAsync();
+            var uploader = app.Container.Resolve<IBackgroundUploader>();
+            // the first loop ends only after the second one has started
+            uploader.Suspend();
+            uploader.Start();
+            await Task.Delay(200);
+            uploader.Suspend();
+            await Task.Delay(200);
+
+            await StartAsync(app.Container.Resolve<ICurrentMatchService>(), await PresetAsync(app, -1));
+            await Task.Delay(500);
+            Assert.Equal(0, (await app.Container.Resolve<PendingRequestDataAccess>().GetNextPendingRequestAsync()).RetryCount);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 using Android.Content;
 using Billing;
@@ -88,11 +89,21 @@ namespace TennisUmpire.Tests
             var resumed = Get<ICurrentMatchService>(app2);
             await resumed.ResumeMatchAsync(match.MatchId, null, false);
             Assert.Equal(match.MatchId, resumed.MatchId);
-            Assert.Equal(JsonConvert.SerializeObject(match.GetCurrentScore()), JsonConvert.SerializeObject(resumed.GetCurrentScore()));
+            var score = JsonConvert.SerializeObject(match.GetCurrentScore());
+            Assert.Equal(score, JsonConvert.SerializeObject(resumed.GetCurrentScore()));
+
+            // a restart before the next point keeps the resumed score, and undoing a point goes back to it
+            var app3 = await AppHost.LaunchAsync();
+            resumed = Get<ICurrentMatchService>(app3);
+            Assert.True(await resumed.LoadLastMatchAsync());
+            Assert.Equal(score, JsonConvert.SerializeObject(resumed.GetCurrentScore()));
+            await resumed.PointWon(Player.Player1, null);
+            await resumed.Undo();
+            Assert.Equal(score, JsonConvert.SerializeObject(resumed.GetCurrentScore()));
 
             await resumed.PointWon(Player.Player2, null);
-            await UploadedAsync(app2);
-            var activity = await Get<IMatchHistoryService>(app2).GetMatchActivityAsync(match.MatchId, null, null);
+            await UploadedAsync(app3);
+            var activity = await Get<IMatchHistoryService>(app3).GetMatchActivityAsync(match.MatchId, null, null);
             Assert.Equal(Enumerable.Range(0, 6), activity.Select(a => a.Index));
         }
 
@@ -167,7 +178,10 @@ namespace TennisUmpire.Tests
             var start = DateTimeOffset.Now.AddDays(-1);
 
             await matches.EnterMatchAsync(id, "ann", "Ann", "bea", "Bea", WonBy(Player.Player2), start);
-            await matches.UpdateMatchAsync(id, null, new Dictionary<string, object> { ["LocationName"] = "Park" });
+            var changes = new Dictionary<string, object> { ["LocationName"] = "Lake" };
+            await matches.UpdateMatchAsync(id, "t1", changes);
+            changes["LocationName"] = "Park";
+            await matches.UpdateMatchAsync(id, "t1", changes);
 
             var entered = Assert.Single(await Get<IMatchHistoryService>(app).GetMatchesAsync(DateTime.Now, 10, "bea", null, true));
             Assert.Equal((id, true, "Park"), (entered.MatchId, entered.IsOwned, entered.LocationName));
@@ -242,6 +256,11 @@ namespace TennisUmpire.Tests
             Assert.Equal((me, ClaimedRelationship.Self), (self.PlayerId, self.Relationship));
             var claimed = await players.GetServerUserPlayersAsync(10, PlayerSorting.Name, true, PlayerFilter.Claimed, false, null, null);
             Assert.Equal(new[] { "Coach", "Me" }, Names(claimed));
+
+            // any other conflict is an error too
+            using var listener = Answering(HttpStatusCode.Conflict, out var url, "{\"users_exist\":\"x\"}");
+            Environment.SetEnvironmentVariable(UrlVariable, url);
+            await Assert.ThrowsAsync<Exception>(() => players.SetServerPlayerClaimedAsync(coach, ClaimedRelationship.Self));
         }
 
         [Fact]
@@ -549,8 +568,8 @@ namespace TennisUmpire.Tests
             Courts = { new TournamentCourtUpdateModel { CourtId = "c1", Name = "Centre" }, new TournamentCourtUpdateModel { CourtId = "c2", Name = "Court 2" } }
         };
 
-        /// <summary>A local listener giving every request the same status.</summary>
-        static HttpListener Answering(HttpStatusCode status, out string url)
+        /// <summary>A local listener giving every request the same status and body.</summary>
+        static HttpListener Answering(HttpStatusCode status, out string url, string body = "")
         {
             url = $"http://127.0.0.1:{AppHost.FreePort()}";
             var listener = new HttpListener();
@@ -564,6 +583,7 @@ namespace TennisUmpire.Tests
                     {
                         var context = await listener.GetContextAsync();
                         context.Response.StatusCode = (int)status;
+                        await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body));
                         context.Response.Close();
                     }
                 }

@@ -127,6 +127,13 @@ namespace TennisUmpire.Client.Shared.DataAccess
                     version = CurrentVersion;
                 }
 
+                // A step that adds columns swallows its error, as the column may already be there,
+                // so an upgraded database is stamped with CurrentVersion once every step has run.
+                if (versionEntity != null && versionEntity.VersionNumber < CurrentVersion)
+                {
+                    await connection.InsertOrReplaceAsync(new VersionEntity { Id = 1, VersionNumber = CurrentVersion });
+                }
+
                 // Only set when every step ran without throwing; an exception is swallowed and
                 // leaves it false.
                 Initialized = true;
@@ -181,9 +188,9 @@ namespace TennisUmpire.Client.Shared.DataAccess
         }
 
         /// <summary>
-        /// Each step stamps CurrentVersion rather than its own target version, so once any step
-        /// finishes the stored number reads as fully upgraded even if a later step then fails.
-        /// Errors inside a step are swallowed and the next step still runs.
+        /// Each step stamps its own target version once its work is done. A step that creates or
+        /// drops tables passes its error on, so the steps after it do not run and the next
+        /// InitDatabaseAsync call retries it; a step that adds columns swallows its error.
         /// </summary>
         private static async Task UpgradeFrom1To2Async(SQLiteAsyncConnection connection)
         {
@@ -196,14 +203,14 @@ namespace TennisUmpire.Client.Shared.DataAccess
                 VersionEntity versionEntity = new VersionEntity()
                 {
                     Id = 1,
-                    VersionNumber = CurrentVersion,
+                    VersionNumber = 2,
                 };
 
                 await connection.InsertOrReplaceAsync(versionEntity);
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
@@ -216,14 +223,14 @@ namespace TennisUmpire.Client.Shared.DataAccess
                 VersionEntity versionEntity = new VersionEntity()
                 {
                     Id = 1,
-                    VersionNumber = CurrentVersion,
+                    VersionNumber = 3,
                 };
 
                 await connection.InsertOrReplaceAsync(versionEntity);
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
@@ -236,14 +243,14 @@ namespace TennisUmpire.Client.Shared.DataAccess
                 VersionEntity versionEntity = new VersionEntity()
                 {
                     Id = 1,
-                    VersionNumber = CurrentVersion,
+                    VersionNumber = 4,
                 };
 
                 await connection.InsertOrReplaceAsync(versionEntity);
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
@@ -258,14 +265,14 @@ namespace TennisUmpire.Client.Shared.DataAccess
                 VersionEntity versionEntity = new VersionEntity()
                 {
                     Id = 1,
-                    VersionNumber = CurrentVersion,
+                    VersionNumber = 5,
                 };
 
                 await connection.InsertOrReplaceAsync(versionEntity);
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
@@ -278,13 +285,14 @@ namespace TennisUmpire.Client.Shared.DataAccess
                 VersionEntity versionEntity = new VersionEntity()
                 {
                     Id = 1,
-                    VersionNumber = CurrentVersion,
+                    VersionNumber = 6,
                 };
 
                 await connection.InsertOrReplaceAsync(versionEntity);
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
@@ -299,13 +307,14 @@ namespace TennisUmpire.Client.Shared.DataAccess
                 VersionEntity versionEntity = new VersionEntity()
                 {
                     Id = 1,
-                    VersionNumber = CurrentVersion,
+                    VersionNumber = 7,
                 };
 
                 await connection.InsertOrReplaceAsync(versionEntity);
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
@@ -320,13 +329,14 @@ namespace TennisUmpire.Client.Shared.DataAccess
                 VersionEntity versionEntity = new VersionEntity()
                 {
                     Id = 1,
-                    VersionNumber = CurrentVersion,
+                    VersionNumber = 8,
                 };
 
                 await connection.InsertOrReplaceAsync(versionEntity);
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
@@ -341,7 +351,7 @@ namespace TennisUmpire.Client.Shared.DataAccess
                 VersionEntity versionEntity = new VersionEntity()
                 {
                     Id = 1,
-                    VersionNumber = CurrentVersion,
+                    VersionNumber = 9,
                 };
 
                 await connection.InsertOrReplaceAsync(versionEntity);
@@ -360,7 +370,7 @@ namespace TennisUmpire.Client.Shared.DataAccess
                 VersionEntity versionEntity = new VersionEntity()
                 {
                     Id = 1,
-                    VersionNumber = CurrentVersion,
+                    VersionNumber = 10,
                 };
 
                 await connection.InsertOrReplaceAsync(versionEntity);
@@ -379,7 +389,7 @@ namespace TennisUmpire.Client.Shared.DataAccess
                 VersionEntity versionEntity = new VersionEntity()
                 {
                     Id = 1,
-                    VersionNumber = CurrentVersion,
+                    VersionNumber = 11,
                 };
 
                 await connection.InsertOrReplaceAsync(versionEntity);

@@ -224,6 +224,18 @@ namespace TennisUmpire.Client.Shared.DataAccess
             });
         }
 
+        public async Task UpdateRulesAsync(MatchRules rules)
+        {
+            var stmt = string.Format("update {0} set {1} = @{1} where {2} = @{2}",
+                "LastMatch", nameof(LastMatchEntity.Rules), nameof(LastMatchEntity.Id));
+
+            var connection = this._connection.GetAsyncConnection();
+            await DataAccessHelper.RetryExecuteAsync(async () =>
+            {
+                await connection.ExecuteAsync(stmt, JsonConvert.SerializeObject(rules), LastMatchId);
+            });
+        }
+
         /// <summary>
         /// InsertOrReplace keyed by the entity key means a record whose key is already stored
         /// overwrites the older row.
@@ -354,7 +366,9 @@ namespace TennisUmpire.Client.Shared.DataAccess
                 var last = new LastMatchData
                 {
                     MatchId = entity.MatchId,
+                    Player1Id = entity.Player1Id,
                     Player1Name = entity.Player1Name,
+                    Player2Id = entity.Player2Id,
                     Player2Name = entity.Player2Name,
                     StartTime = startTime,
                     ModifiedTime = modifiedTime,

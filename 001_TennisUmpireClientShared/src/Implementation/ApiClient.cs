@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Prism.Logging;
@@ -52,19 +53,23 @@ namespace TennisUmpire.Client.Shared.Implementation
             ResetHttpClient(false);
         }
 
+        /// <summary>
+        /// The bearer token of the call in progress. Each call flows its own value to its requests,
+        /// so calls running at the same time on the one shared HttpClient keep their own tokens.
+        /// </summary>
+        private readonly AsyncLocal<string> _accessToken = new AsyncLocal<string>();
+
         private HttpClient GetNotAuthorizedHttpClient()
         {
-            // The header is set on the one shared HttpClient. It applies to every later request on
-            // that client until it is set again.
-            _httpClient.Value.DefaultRequestHeaders.Authorization = null;
+            // Requests that this call sends from here on carry no Authorization header.
+            _accessToken.Value = null;
             return _httpClient.Value;
         }
 
         private HttpClient GetAuthorizedHttpClient(string accessToken)
         {
-            // Overwrites the client-wide Authorization header, so the most recent token set here
-            // is sent with all following requests.
-            _httpClient.Value.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+            // Requests that this call sends from here on carry this token.
+            _accessToken.Value = accessToken;
             return _httpClient.Value;
         }
 
@@ -214,11 +219,11 @@ namespace TennisUmpire.Client.Shared.Implementation
                 HttpClient httpClient;
                 if (httpMessageHandler != null)
                 {
-                    httpClient = new HttpClient(httpMessageHandler);
+                    httpClient = new HttpClient(new BearerTokenHandler(_accessToken, httpMessageHandler));
                 }
                 else
                 {
-                    httpClient = new HttpClient();
+                    httpClient = new HttpClient(new BearerTokenHandler(_accessToken, new HttpClientHandler()));
                 }
 
                 // One timeout covers every request on this client, including token refresh.
@@ -413,8 +418,8 @@ namespace TennisUmpire.Client.Shared.Implementation
                     if (!string.IsNullOrEmpty(tournamentId))
                     {
                         // Writes into the caller's dictionary itself, so the tournament id stays
-                        // in matchData after the call.
-                        matchData.Add("TournamentId", tournamentId);
+                        // in matchData after the call; a retried request sets it again.
+                        matchData["TournamentId"] = tournamentId;
                     }
 
                     var body = JsonConvert.SerializeObject(matchData);
@@ -888,8 +893,8 @@ namespace TennisUmpire.Client.Shared.Implementation
         }
 
         /// <summary>
-        /// A conflict whose JSON body holds "self_player_exists" becomes SelfPlayerExists. A body
-        /// that deserializes to null gives a generic exception carrying the reason phrase.
+        /// A conflict whose JSON body holds "self_player_exists" becomes SelfPlayerExists. Any other
+        /// conflict gives a generic exception carrying the reason phrase.
         /// </summary>
         public async Task SetPlayerClaimedAsync(string playerId, ClaimedRelationship relationship)
         {
@@ -918,10 +923,7 @@ namespace TennisUmpire.Client.Shared.Implementation
                                 throw new SelfPlayerExists();
                             }
                         }
-                        else
-                        {
-                            throw new Exception("Conflict error: " + response.ReasonPhrase);
-                        }
+                        throw new Exception("Conflict error: " + response.ReasonPhrase);
                     }
                     else
                     {
@@ -1280,7 +1282,7 @@ namespace TennisUmpire.Client.Shared.Implementation
                 if (!string.IsNullOrEmpty(refreshToken))
                 {
                     // The refresh call must not carry the expired bearer token. Taking the
-                    // unauthorized client clears the shared Authorization header before the post.
+                    // unauthorized client sends the post with no Authorization header.
                     var httpClient = GetNotAuthorizedHttpClient();
                     var address = GetUrl("api/v2/account/ExtendLogin");
 
@@ -1478,7 +1480,7 @@ namespace TennisUmpire.Client.Shared.Implementation
                     address += $"?count={count}";
                     if (!string.IsNullOrEmpty(continuationToken))
                     {
-                        address += "&continuationToken=" + continuationToken;
+                        address += "&continuationToken=" + System.Web.HttpUtility.UrlEncode(continuationToken);
                     }
 
                     var response = await httpClient.GetAsync(address);
@@ -1604,6 +1606,28 @@ namespace TennisUmpire.Client.Shared.Implementation
         private string GetUrl(string path)
         {
             return $"{Environment.GetEnvironmentVariable("TENNIS_UMPIRE_API_URL") ?? _productionUrl}/{path}";
+        }
+
+        /// <summary>
+        /// Puts the bearer token of the calling flow, when there is one, on each request.
+        /// </summary>
+        private class BearerTokenHandler : DelegatingHandler
+        {
+            private readonly AsyncLocal<string> _accessToken;
+
+            public BearerTokenHandler(AsyncLocal<string> accessToken, HttpMessageHandler innerHandler) : base(innerHandler)
+            {
+                _accessToken = accessToken;
+            }
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                if (_accessToken.Value != null)
+                {
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _accessToken.Value);
+                }
+                return base.SendAsync(request, cancellationToken);
+            }
         }
     }
 }

@@ -34,10 +34,9 @@ namespace TennisUmpire.Client.Shared.Implementation
 
         private void StartThread()
         {
-            _cancellationTokenSource = new CancellationTokenSource();
-            var cancellationToken = _cancellationTokenSource.Token;
+            var cancellationTokenSource = _cancellationTokenSource = new CancellationTokenSource();
             _isRunning = true;
-            Task.Run(() => Execute(cancellationToken));
+            Task.Run(() => Execute(cancellationTokenSource));
         }
 
         protected void SetEvent()
@@ -86,8 +85,9 @@ namespace TennisUmpire.Client.Shared.Implementation
             SetEvent();
         }
 
-        private async Task Execute(CancellationToken cancellationToken)
+        private async Task Execute(CancellationTokenSource cancellationTokenSource)
         {
+            var cancellationToken = cancellationTokenSource.Token;
             try
             {
                 _isRunning = true;
@@ -132,12 +132,16 @@ namespace TennisUmpire.Client.Shared.Implementation
             }
             finally
             {
-                _isRunning = false;
-                // The source is cleared before disposal so Suspend will not cancel a disposed
-                // source afterwards.
-                var cts = _cancellationTokenSource;
-                _cancellationTokenSource = null;
-                cts.Dispose();
+                // Only the loop whose source is still the current one clears the flag and the
+                // source; a loop that a Suspend and a new Start replaced leaves the new loop's
+                // alone. The source is cleared before disposal so Suspend will not cancel a
+                // disposed source afterwards.
+                if (_cancellationTokenSource == cancellationTokenSource)
+                {
+                    _isRunning = false;
+                    _cancellationTokenSource = null;
+                }
+                cancellationTokenSource.Dispose();
             }
         }
 

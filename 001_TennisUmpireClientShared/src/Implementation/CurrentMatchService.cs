@@ -120,6 +120,10 @@ namespace TennisUmpire.Client.Shared.Implementation
 
         int _historyIndexOffset;
         /// <summary>
+        /// The state a match resumed from the server started from; it is saved as history record -1.
+        /// </summary>
+        MatchState _resumedState;
+        /// <summary>
         /// The match start time is stamped once, on the first play from NotStarted, and saved
         /// straight away. Later calls keep the running played timer and only reset the break timer.
         /// </summary>
@@ -438,9 +442,13 @@ namespace TennisUmpire.Client.Shared.Implementation
                 }
                 else
                 {
-                    // With no records left the match restarts from the same rules with an empty
-                    // score.
+                    // With no records left the match restarts from the same rules, from the state
+                    // it was resumed from or with an empty score.
                     _match = new Match(_match.Rules);
+                    if (_historyIndexOffset > 0 && _resumedState != null)
+                    {
+                        _match.RestoreFromState(_resumedState);
+                    }
                 }
 
                 _currentScore = _match.CurrentScore;
@@ -510,6 +518,7 @@ namespace TennisUmpire.Client.Shared.Implementation
 
             _history.Clear();
             _historyIndexOffset = 0;
+            _resumedState = null;
             _matchId = Guid.NewGuid().ToString("D");
             _tournamentId = tournamentId;
             _courtId = courtId;
@@ -658,6 +667,7 @@ namespace TennisUmpire.Client.Shared.Implementation
             }
 
             _history.Clear();
+            _resumedState = fullMatchState.State;
             // Local history starts empty, numbered right after the server's last activity. For
             // example, server index 41 gives an offset of 42.
             _historyIndexOffset = fullMatchState.LastActivityIndex + 1;
@@ -679,12 +689,18 @@ namespace TennisUmpire.Client.Shared.Implementation
             matchData.Score = _match.CurrentScore;
             matchData.CreatedTime = startTime;
             matchData.ModifiedTime = DateTimeOffset.Now;
-            matchData.LastActivityIndex = -1;
+            matchData.LastActivityIndex = fullMatchState.LastActivityIndex;
             matchData.Rules = _match.Rules;
 
             // Old local history is removed so stale records cannot be reloaded against this match.
             await _lastMatchDataAccess.ClearHistoryAsync();
             await _lastMatchDataAccess.StartNewMatchAsync(matchData);
+            // The state resumed from is saved as record -1, so a reload rebuilds it and keeps
+            // numbering after the server's last activity.
+            if (_resumedState != null)
+            {
+                await _lastMatchDataAccess.AddHistoryItemAsync(new StateMatchHistoryRecord { Index = -1, SetScore = new ScoreItem(), GameScore = new ScoreItem(), State = _resumedState });
+            }
 
             _eventAggregator.GetEvent<MatchLoadedEvent>().Publish();
         }
@@ -718,6 +734,7 @@ namespace TennisUmpire.Client.Shared.Implementation
                 StateMatchHistoryRecord lastHistoryRecord = null;
 
                 _history.Clear();
+                _resumedState = null;
                 if (matchData.LastActivityIndex >= 0)
                 {
                     List<StateMatchHistoryRecord> history = await _lastMatchDataAccess.LoadHistoryAsync();
@@ -730,7 +747,15 @@ namespace TennisUmpire.Client.Shared.Implementation
                         {
                             break;
                         }
-                        _history.Add(record);
+                        // Record -1 holds the state a resumed match started from; it is no activity.
+                        if (record.Index < 0)
+                        {
+                            _resumedState = record.State;
+                        }
+                        else
+                        {
+                            _history.Add(record);
+                        }
                         lastHistoryRecord = record;
                     }
                     // The offset makes the last loaded record carry the saved index. For example,
@@ -868,6 +893,15 @@ namespace TennisUmpire.Client.Shared.Implementation
             // Serving is carried over because the replay may derive a different server.
             newMatch.ServingPlayer = _match.ServingPlayer;
             _match = newMatch;
+            _currentScore = _match.CurrentScore;
+            // The new rules, and the last record's state under them, are saved without waiting, so
+            // a reload rebuilds the match with the new rules.
+            _ = _lastMatchDataAccess.UpdateRulesAsync(rules);
+            if (_history.Count > 0)
+            {
+                _history[_history.Count - 1].State = _match.GetCurrentState();
+                _ = _lastMatchDataAccess.AddHistoryItemAsync(_history[_history.Count - 1]);
+            }
             return true;
         }
 
@@ -964,9 +998,8 @@ namespace TennisUmpire.Client.Shared.Implementation
         {
 
 
-            // If the played timer is not running, the nullable subtraction gives null, so no
-            // duration is sent.
-            var matchDuration = _playedTime + (DateTime.UtcNow - _playedTimerStartUtc);
+            // If the played timer is not running, the played time so far is sent.
+            var matchDuration = _playedTime + ((DateTime.UtcNow - _playedTimerStartUtc) ?? TimeSpan.Zero);
 
             await _matchClient.RequestUpdateMatchScoreAsync(_matchId, _currentScore, historyRecord, state, startTime, modifiedTime, matchDuration, tournamentId);
 
