@@ -122,7 +122,8 @@ namespace TennisUmpireXamarin.Droid.Services
         {
             _token = token;
             Preferences.Set("GSMToken", _token);
-            SendRegistrationToServer();
+            lock (_registrations)
+                SendRegistrationToServer();
         }
         // Returns without registering when there is no token yet; templates stay queued until
         // OnNewToken supplies one.
@@ -158,10 +159,14 @@ namespace TennisUmpireXamarin.Droid.Services
             }
         }
 
+        // Subscriptions call this from pool threads; one at a time keeps the shared list whole.
         public void SendRegistrationToServer(string templateName, string template, string[] tags)
         {
-            _registrations.AddTemplate(templateName, template, tags);
-            SendRegistrationToServer();
+            lock (_registrations)
+            {
+                _registrations.AddTemplate(templateName, template, tags);
+                SendRegistrationToServer();
+            }
         }
     }
 
