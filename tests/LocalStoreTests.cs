@@ -334,16 +334,20 @@ namespace TennisUmpire.Tests
             var oldMatch = old.Container.Resolve<ICurrentMatchService>();
             await StartAsync(oldMatch, await PresetAsync(old, -1));
             await PointsAsync(oldMatch, Player.Player2, 2);
-            var db = old.Container.Resolve<ISQLiteDbConnection>().GetAsyncConnection();
             var drops = version == 11
                 ? Version12Columns.Select(c => $"ALTER TABLE LastMatch DROP COLUMN {c}")
                 : new[] { "Matches", "LastMatch", "LastMatchHistory", "Players", "MatchRules", "PendingRequests" }.Select(t => $"DROP TABLE {t}");
-            foreach (var sql in drops)
-                await db.ExecuteAsync(sql);
-            await db.ExecuteAsync("UPDATE Version SET VersionNumber = ? WHERE Id = ?", version, 1);
+            // A connection of its own, so the old app's running uploader waits on the file lock
+            // instead of stepping on these statements.
+            using (var own = new SQLite.SQLiteConnection(old.Container.Resolve<ISQLiteDbConnection>().GetAsyncConnection().DatabasePath))
+            {
+                foreach (var sql in drops)
+                    own.Execute(sql);
+                own.Execute("UPDATE Version SET VersionNumber = ? WHERE Id = ?", version, 1);
+            }
 
             var app = await AppHost.LaunchAsync();
-            db = app.Container.Resolve<ISQLiteDbConnection>().GetAsyncConnection();
+            var db = app.Container.Resolve<ISQLiteDbConnection>().GetAsyncConnection();
             Assert.Equal(DataSchema.CurrentVersion, (await db.FindAsync<VersionEntity>(1)).VersionNumber);
             Assert.Subset((await db.GetTableInfoAsync("LastMatch")).Select(c => c.Name).ToHashSet(), Version12Columns.ToHashSet());
             var match = app.Container.Resolve<ICurrentMatchService>();
