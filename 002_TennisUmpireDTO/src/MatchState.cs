@@ -69,15 +69,15 @@ namespace TennisUmpire.DTO
         public ScoringState GamesScoringState { get; set; }
 
         /// <summary>
-        /// Set the to winner <c>Unknown</c> if the set is incomplete (in progress). If there is a winner,
+        /// Set to winner <c>None</c> if the set is incomplete (in progress). If there is a winner,
         /// the finished scores could be taken from the last game item (as before).
         /// </summary>
         public Winner Winner { get; set; }
 
         /// <summary>
-        /// A value of reported principal 1 score saved when the final display score
+        /// A value of reported player 1 score saved when the final display score
         /// has been calculated. Used for competition, so the score will not change.
-        /// Rationale: this information should be lost after restoring state from disk.
+        /// Rationale: this information should not be lost after restoring state from disk.
         /// </summary>
         public string SavedPlayer1DisplayScore { get; set; }
 

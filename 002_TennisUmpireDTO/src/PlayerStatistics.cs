@@ -10,7 +10,7 @@ namespace TennisUmpire.DTO
 	{
 		/// <summary>
 		/// The fields are public so struct members can be changed in place; with a property,
-		/// Aces.AddPoint would change a copy.
+		/// FirstServesIn.AddAttempt would change a copy.
 		/// </summary>
 		[JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
 		public int Aces;
