@@ -28,7 +28,7 @@ namespace TennisUmpire.Scoring
     {
       // Only engine version 0 is accepted; any higher version is rejected before any state is
       // built.
-      if (matchRules.EngineVersion > 0)
+      if (matchRules.EngineVersion > MatchRules.CurrentEngineVersion)
       {
         throw new RulesVersionNotSupport(matchRules.EngineVersion);
       }
@@ -190,16 +190,16 @@ namespace TennisUmpire.Scoring
       {
         throw new ArgumentNullException(nameof(state));
       }
-      if (state.EngineVersion > 0)
+      if (state.EngineVersion > MatchState.CurrentEntigneVersion)
       {
         throw new StateVersionNotSupport(state.EngineVersion);
       }
 
       _sets.Clear();
 
-      foreach (var setsState in state.SetStates)
+      foreach (var setStateRecord in state.SetStates)
       {
-        if (setsState.LastSetRule)
+        if (setStateRecord.LastSetRule)
         {
           _currentSet = new Set(Rules.LastSetRules);
         }
@@ -209,8 +209,8 @@ namespace TennisUmpire.Scoring
         }
         // Each set is rebuilt with its recorded rules before its games are restored, so
         // Set.RestoreState sees the right set type.
-        _currentSet.RestoreState(setsState.State);
-        _sets.Add(new SetRecord { Set = _currentSet, LastSetRule = setsState.LastSetRule });
+        _currentSet.RestoreState(setStateRecord.State);
+        _sets.Add(new SetRecord { Set = _currentSet, LastSetRule = setStateRecord.LastSetRule });
       }
       Winner = state.Winner;
 

@@ -39,12 +39,12 @@ namespace TennisUmpire.Scoring
       var state = new SetState();
       foreach (var scoring in _games)
       {
-        var setStateGame = new SetGameState 
+        var setGameState = new SetGameState 
         {
           GameState = scoring.GetCurrentState(),
           IsTiebreaker = scoring is Tiebreaker
         };
-        state.GameStates.Add(setStateGame);
+        state.GameStates.Add(setGameState);
       }
       if (_gamesScoring != null)
       {
@@ -73,15 +73,15 @@ namespace TennisUmpire.Scoring
         _gamesScoring = new Scoring(state.GamesScoringState);
       }
 
-      foreach (var scoringState in state.GameStates)
+      foreach (var setGameState in state.GameStates)
       {
-        if (scoringState.IsTiebreaker)
+        if (setGameState.IsTiebreaker)
         {
-          _currentGame = new Tiebreaker(scoringState.GameState);
+          _currentGame = new Tiebreaker(setGameState.GameState);
         }
         else
         {
-          _currentGame = new Game(scoringState.GameState);
+          _currentGame = new Game(setGameState.GameState);
         }
         _games.Add(_currentGame);
       }
