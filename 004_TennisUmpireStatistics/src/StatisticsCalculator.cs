@@ -18,7 +18,7 @@ namespace TennisUmpire.Statistics
             // SetStatistics.
             foreach (MatchHistoryRecord point in points.OrderBy((p) => p.SetIndex).Where((p) => p.ScoreType == ScoreType.Point))
             {
-                // A set with no Points records gets no entry, so Sets is dense and its position
+                // A set with no Point records gets no entry, so Sets is dense and its position
                 // can differ from SetIndex; e.g. points in sets 0 and 2 give two entries.
                 if (point.SetIndex > setIndex)
                 {
@@ -45,21 +45,21 @@ namespace TennisUmpire.Statistics
             if (point.ScoreType != ScoreType.Point) return;
             if (point.SetIndex < 0) throw new ArgumentException("SetIndex cannot be negative");
 
-            SetStatistics sets = null;
+            SetStatistics setStatistics = null;
 
             // Here Sets is indexed by SetIndex, unlike Calculate. A gap is filled with empty sets
             // and the point goes into the last one added; e.g. SetIndex 3 with two sets adds sets
             // 2 and 3.
             if (point.SetIndex < statistics.Sets.Count)
-                sets = statistics.Sets[point.SetIndex];
+                setStatistics = statistics.Sets[point.SetIndex];
             else
                 while (point.SetIndex >= statistics.Sets.Count)
                 {
-                    sets = new SetStatistics();
-                    statistics.Sets.Add(sets);
+                    setStatistics = new SetStatistics();
+                    statistics.Sets.Add(setStatistics);
                 }
 
-            AddPointToSetStatistics(sets, point);
+            AddPointToSetStatistics(setStatistics, point);
             // Total is rebuilt from all sets rather than incremented, so it always equals the sum
             // of Sets after the call.
             statistics.Total = new SetStatistics();
@@ -200,7 +200,7 @@ namespace TennisUmpire.Statistics
                             }
                         }
 
-                        // A winner also counts as a point won by that shot, as a Won fact does.
+                        // A winner also counts as a point won by that shot, as a PointWon fact does.
                         currentStats.PointsWon.AddShot(pointStat.Hand, pointStat.Stroke);
 
                         break;
