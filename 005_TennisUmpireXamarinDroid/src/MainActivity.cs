@@ -193,9 +193,8 @@ namespace TennisUmpireXamarin.Droid
 
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 
-            // 70 is the request code that must match the one used when contacts permission is
-            // asked.
-            if (requestCode == 70)
+            // The request code must match the one used when contacts permission is asked.
+            if (requestCode == AndroidContactsService.ReadContactsRequestCode)
             {
                 // Any single granted entry counts as success; an empty result array publishes
                 // nothing.

@@ -19,8 +19,7 @@ namespace TennisUmpireXamarin.Droid.Connection
         {
             try
             {
-                var result = await base.SendAsync(request, cancellationToken);
-                return result;
+                return await base.SendAsync(request, cancellationToken);
             }
             catch(Java.Net.SocketException socketExc)
             {

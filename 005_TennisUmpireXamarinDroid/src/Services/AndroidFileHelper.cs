@@ -10,8 +10,7 @@ namespace TennisUmpireXamarin.Droid.Services
     {
         public string GetDbPath()
         {
-            string path = Environment.GetFolderPath (Environment.SpecialFolder.MyDocuments);
-            return path;
+            return Environment.GetFolderPath (Environment.SpecialFolder.MyDocuments);
         }
     }
 }

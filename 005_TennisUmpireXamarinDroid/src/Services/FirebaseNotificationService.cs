@@ -90,7 +90,7 @@ namespace TennisUmpireXamarin.Droid.Services
                 // Request code 0 with OneShot means the intent can be fired only once.
                 var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
 
-                var notificationBuilder = new NotificationCompat.Builder(this, "player_notifications")
+                var notificationBuilder = new NotificationCompat.Builder(this, MainActivity.PlayerUpdatesNotificationChannelId)
 
                     .SetContentTitle(title)
                     .SetSmallIcon(Resource.Drawable.ball_48)
