@@ -279,7 +279,7 @@ namespace TennisUmpire.Client.Shared.DataAccess
             List<LastMatchHistoryEntity> list = await connection.QueryAsync<LastMatchHistoryEntity>(
                 "select * from LastMatchHistory");
 
-            var cancelList = new List<StateMatchHistoryRecord>();
+            var records = new List<StateMatchHistoryRecord>();
             foreach (var item in list.OrderBy(x => x.Index))
             {
                 try
@@ -315,7 +315,7 @@ namespace TennisUmpire.Client.Shared.DataAccess
                         r.State = JsonConvert.DeserializeObject<MatchState>(item.State);
                     }
 
-                    cancelList.Add(r);
+                    records.Add(r);
                 }
                 catch (Exception e)
                 {
@@ -323,7 +323,7 @@ namespace TennisUmpire.Client.Shared.DataAccess
                 }
             }
 
-            return cancelList;
+            return records;
         }
 
         public async Task ClearHistoryAsync()
@@ -358,8 +358,6 @@ namespace TennisUmpire.Client.Shared.DataAccess
                 startTime = new DateTimeOffset(entity.StartedLocal.Value, entity.StartedLocal.Value - entity.StartedUtc.Value);
             }
 
-            TimeSpan playedTime = TimeSpan.Zero;
-            playedTime = TimeSpan.FromSeconds(entity.PlayedTimeSec);
 
             try
             {
@@ -377,7 +375,7 @@ namespace TennisUmpire.Client.Shared.DataAccess
                     Rules = JsonConvert.DeserializeObject<MatchRules>(entity.Rules),
 
                     PlayedTimerStartUtc = entity.PlayedTimerStartUtc,
-                    PlayedTime = playedTime,
+                    PlayedTime = TimeSpan.FromSeconds(entity.PlayedTimeSec),
 
                     CreatedTime = createdTime,
                     IsTimerRunning = entity.IsTimerRunning == 1,

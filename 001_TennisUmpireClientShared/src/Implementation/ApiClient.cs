@@ -608,9 +608,9 @@ namespace TennisUmpire.Client.Shared.Implementation
                 }
 
                 var responseContent = await response.Content.ReadAsStringAsync();
-                var matches = JsonConvert.DeserializeObject<MatchDetails>(responseContent);
+                var matchDetails = JsonConvert.DeserializeObject<MatchDetails>(responseContent);
 
-                return matches;
+                return matchDetails;
 
             }, false);
         }
@@ -641,9 +641,9 @@ namespace TennisUmpire.Client.Shared.Implementation
                 }
 
                 var responseContent = await response.Content.ReadAsStringAsync();
-                var matches = JsonConvert.DeserializeObject<MatchFullState>(responseContent);
+                var matchFullState = JsonConvert.DeserializeObject<MatchFullState>(responseContent);
 
-                return matches;
+                return matchFullState;
 
             }, false);
         }
@@ -691,7 +691,7 @@ namespace TennisUmpire.Client.Shared.Implementation
         /// Builds the query by hand. Only the name filter and the continuation token are
         /// URL-encoded, since those two can hold arbitrary text.
         /// </summary>
-        public async Task<PagedResponse<PlayerData>> GetPlayers(int maxCount, PlayerSorting sorting, bool sortAsc, PlayerFilter filter, bool allowEnterScore, string tournamentId, string name, string continuationToken)
+        public async Task<PagedResponse<PlayerData>> GetPlayers(int maxCount, PlayerSorting sorting, bool sortAsc, PlayerFilter filter, bool allowEnterScoreOnly, string tournamentId, string name, string continuationToken)
         {
             return await AuthorizedCallWithRefreshToken(async httpClient =>
             {
@@ -699,7 +699,7 @@ namespace TennisUmpire.Client.Shared.Implementation
                 queryString += "sortBy=" + sorting.ToString();
                 queryString += $"&sortAsc={sortAsc}";
                 queryString += $"&maxCount={maxCount}";
-                if (allowEnterScore)
+                if (allowEnterScoreOnly)
                 {
                     queryString += "&allowEnterScoreOnly=true";
                 }
@@ -859,17 +859,16 @@ namespace TennisUmpire.Client.Shared.Implementation
         }
 
         /// <summary>
-        /// The flag named favorite switches notifications here. PUT turns them on and DELETE turns
-        /// them off.
+        /// PUT turns notifications on and DELETE turns them off.
         /// </summary>
-        public async Task SetPlayerNotificationsAsync(string playerId, bool favorite)
+        public async Task SetPlayerNotificationsAsync(string playerId, bool notifications)
         {
             await AuthorizedCallWithRefreshToken(async httpClient =>
             {
                 var address = GetUrl($"api/v2/players/notifications/{playerId}");
 
                 HttpResponseMessage response;
-                if (favorite)
+                if (notifications)
                 {
                     var writeContent = new StringContent(string.Empty, Encoding.UTF8, "application/json");
                     response = await httpClient.PutAsync(address, writeContent);
@@ -918,7 +917,7 @@ namespace TennisUmpire.Client.Shared.Implementation
                         var serverMessage = JsonConvert.DeserializeObject<Dictionary<string, string>>(content);
                         if (serverMessage != null)
                         {
-                            if (serverMessage.ContainsKey("self_player_exists"))
+                            if (serverMessage.ContainsKey(ErrorCodes.SelfPlayerExists))
                             {
                                 throw new SelfPlayerExists();
                             }
@@ -982,11 +981,11 @@ namespace TennisUmpire.Client.Shared.Implementation
                     }
                     else if (response.StatusCode == HttpStatusCode.BadRequest )
                     {
-                        // The error body is read as a flat string map. Only the key "1" marks a
-                        // player that still has matches.
+                        // The error body is read as a flat string map. Only the key PlayerHasMatches
+                        // marks a player that still has matches.
                         var responseContent = await response.Content.ReadAsStringAsync();
                         var serverMessage = JsonConvert.DeserializeObject<Dictionary<string, string>>(responseContent);
-                        if ( serverMessage != null && serverMessage.ContainsKey("1")) // const MemberDeleteResult.Matches = 1
+                        if ( serverMessage != null && serverMessage.ContainsKey(ErrorCodes.PlayerHasMatches))
                         {
                             throw new PlayerHasMatches();
                         }

@@ -17,7 +17,7 @@ namespace TennisUmpire.Client.Shared.Implementation
         /// Auto-reset, so several signals sent before the loop waits are served by a single
         /// wake-up.
         /// </summary>
-        private AutoResetEvent _getDateEvent = new AutoResetEvent(false);
+        private AutoResetEvent _processRequestsEvent = new AutoResetEvent(false);
         private CancellationTokenSource _cancellationTokenSource;
         private IPendingRequestService _pendingRequestService;
         private ILogger _logger;
@@ -41,7 +41,7 @@ namespace TennisUmpire.Client.Shared.Implementation
 
         protected void SetEvent()
         {
-            _getDateEvent.Set();
+            _processRequestsEvent.Set();
         }
 
         public void Resume()
@@ -106,7 +106,7 @@ namespace TennisUmpire.Client.Shared.Implementation
                 {
                     // The 10-second timeout bounds how long a cancellation can go unnoticed when
                     // no signal arrives.
-                    if (_getDateEvent.WaitOne(TimeSpan.FromSeconds(10)))
+                    if (_processRequestsEvent.WaitOne(TimeSpan.FromSeconds(10)))
                     {
                         if (IsInternetAvailable())
                         {

@@ -74,7 +74,7 @@ namespace TennisUmpire.Client.Shared.Implementation
 
         private void ClearBreakTimer()
         {
-            _breakStartTimerUtc = default(DateTime?);
+            _breakStartTimerUtc = null;
             _breakTime = TimeSpan.Zero;
         }
         /// <summary>
@@ -85,30 +85,30 @@ namespace TennisUmpire.Client.Shared.Implementation
         {
             if (_breakStartTimerUtc.HasValue)
             {
-                _breakTime += (DateTime.UtcNow - _breakStartTimerUtc).Value;
+                _breakTime += DateTime.UtcNow - _breakStartTimerUtc.Value;
             }
-            _breakStartTimerUtc = default(DateTime?);
+            _breakStartTimerUtc = null;
         }
         private void StopMatchTimer()
         {
             if (_playedTimerStartUtc.HasValue)
             {
-                _playedTime += (DateTime.UtcNow - _playedTimerStartUtc).Value;
+                _playedTime += DateTime.UtcNow - _playedTimerStartUtc.Value;
             }
-            _playedTimerStartUtc = default(DateTime?);
+            _playedTimerStartUtc = null;
         }
         private void StopGameTimer()
         {
             if (_gameStartTimerUtc.HasValue)
             {
-                _gameTime += (DateTime.UtcNow - _gameStartTimerUtc).Value;
+                _gameTime += DateTime.UtcNow - _gameStartTimerUtc.Value;
                 
             }
-            _gameStartTimerUtc = default(DateTime?);
+            _gameStartTimerUtc = null;
         }
         private void ClearGameTimer()
         {
-            _gameStartTimerUtc = default(DateTime?);
+            _gameStartTimerUtc = null;
             _gameTime = TimeSpan.Zero;
         }
         private void StopAllTimers()
@@ -183,9 +183,9 @@ namespace TennisUmpire.Client.Shared.Implementation
                         StopAllTimers();
                     }
                     // Break type rule: with no points in the current game and at least one set,
-                    // the break is a set break if the last set is won or has no games yet. It is a
-                    // game break on a changeover after more than one game. In every other case it
-                    // stays a coach break.
+                    // the break is between sets if the last set is won or has no games yet. It is a
+                    // changeover break on a changeover after more than one game. In every other case
+                    // it stays a break between points.
                     _breakType = MatchBreakType.BreakBetweenPoints;
                     if (_currentScore.CurrentGameScore.Player1ScoreInt + _currentScore.CurrentGameScore.Player2ScoreInt == 0 && _currentScore.SetScores.Count > 0)
                     {
@@ -653,7 +653,7 @@ namespace TennisUmpire.Client.Shared.Implementation
             _breakTime = TimeSpan.Zero;
 
             // Timers are not running after a resume. Only the server's played duration is kept.
-            _match = new TennisUmpire.Scoring.Match(fullMatchState.Rules);
+            _match = new Match(fullMatchState.Rules);
 
             if (fullMatchState.State != null)
             {
@@ -827,7 +827,7 @@ namespace TennisUmpire.Client.Shared.Implementation
         public string MatchId => _match == null ? null : _matchId;
 
         /// <summary>
-        /// A started point moves the status to Start. Otherwise the current status resumes with the
+        /// A started point moves the status to Playing. Otherwise the current status resumes with the
         /// timer running. A completed match is left alone.
         /// </summary>
         public async Task StartOrResumePlayingAsync(bool pointStarted)

@@ -47,8 +47,7 @@ namespace TennisUmpire.Client.Shared.Implementation
                 }
             }
 
-            // The list is already built, so Task.FromResult only wraps it again.
-            return await Task.FromResult(rules);
+            return rules;
         }
 
         /// <summary>
@@ -175,8 +174,7 @@ namespace TennisUmpire.Client.Shared.Implementation
         }
 
         /// <summary>
-        /// The returned id is read from rulesData after the insert, so it reflects any id the data
-        /// access sets on the object during the insert.
+        /// Returns the id the data access assigned to the new row.
         /// </summary>
         public async Task <int> InsertMatchRulesAsync(MatchRulesModel rules)
         {

@@ -60,8 +60,8 @@ namespace TennisUmpire.Client.Shared.Implementation
                     switch (requestType)
                     {
                         case PendingRequestType.CreateMatch:
-                            var creatRequest = JsonConvert.DeserializeObject<MatchData>(pendingRequest.SerializedModel);
-                            await _apiClient.PutMatchAsync(creatRequest);
+                            var createRequest = JsonConvert.DeserializeObject<MatchData>(pendingRequest.SerializedModel);
+                            await _apiClient.PutMatchAsync(createRequest);
                             break;
 
                         case PendingRequestType.UpdateScore:
@@ -74,11 +74,11 @@ namespace TennisUmpire.Client.Shared.Implementation
                 }
                 catch (MatchNotFoundException ex)
                 {
-                    ((ICrashesService)_logger).Report(ex);
+                    _logger.Report(ex);
                 }
                 catch (BadRequestException ex)
                 {
-                    ((ICrashesService)_logger).Report(ex);
+                    _logger.Report(ex);
                 }
                 catch (NetworkConnectionException)
                 {
@@ -92,11 +92,11 @@ namespace TennisUmpire.Client.Shared.Implementation
                 {
                     temporaryError = true;
 
-                    ((ICrashesService) _logger).Report(ex);
+                    _logger.Report(ex);
                 }
                 catch (Exception ex)
                 {
-                    ((ICrashesService)_logger).Report(ex);
+                    _logger.Report(ex);
                 }
 
 

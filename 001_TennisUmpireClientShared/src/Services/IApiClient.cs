@@ -44,7 +44,7 @@ namespace TennisUmpire.Client.Shared.Services
         /// Paging is by continuation token: pass the token from the previous page, or null for the
         /// first page.
         /// </summary>
-        Task<PagedResponse<PlayerData>> GetPlayers(int maxCount, PlayerSorting sorting, bool sortAsc, PlayerFilter filter, bool canEnterScoreOnly, string tournamentId, string name, string continuationToken);
+        Task<PagedResponse<PlayerData>> GetPlayers(int maxCount, PlayerSorting sorting, bool sortAsc, PlayerFilter filter, bool allowEnterScoreOnly, string tournamentId, string name, string continuationToken);
         Task<PlayerDetails> GetPlayerDetails(string playerId);
         Task<PlayerDetails> GetSelfPlayerAsync();
         Task AddOrUpdatePlayer(PlayerUpdateData player);
